@@ -242,7 +242,7 @@ class TdsSession(TcpClient client, string mariaDb)
             "ON p.SPECIFIC_SCHEMA = r.ROUTINE_SCHEMA AND p.SPECIFIC_NAME = r.ROUTINE_NAME " +
             "WHERE r.ROUTINE_SCHEMA = DATABASE() AND r.ROUTINE_TYPE = 'PROCEDURE' AND r.ROUTINE_NAME = @procedure " +
             "ORDER BY p.ORDINAL_POSITION", connection);
-        command.Parameters.AddWithValue("@procedure", procedure);
+        command.Parameters.AddWithValue("@procedure", MariaDbName(procedure));
         using var reader = command.ExecuteReader();
         var rows = new List<ProcedureParameter>();
         while (reader.Read())
@@ -254,6 +254,9 @@ class TdsSession(TcpClient client, string mariaDb)
         if (rows.Count == 0) return null;
         return rows.Where(row => row.Name != null).ToList();
     }
+
+    /// <summary>MariaDB names have at most 64 characters: a longer procedure name is cut to its first 64.</summary>
+    static string MariaDbName(string name) => name.Length > 64 ? name.Substring(0, 64) : name;
 
     /// <summary>The T-SQL name of a MariaDB parameter: p_X is @X.</summary>
     static string TsqlName(string name) => name.StartsWith("p_") ? name.Substring(2) : name;
@@ -299,7 +302,7 @@ class TdsSession(TcpClient client, string mariaDb)
             if (!parameters.Any(p => string.Equals(TsqlName(p.Name), name, StringComparison.OrdinalIgnoreCase)))
                 throw new TdsError(8145, "@" + name + " is not a parameter for procedure " + procedure + ".");
         }
-        using var command = new MySqlCommand("CALL `" + procedure.Replace("`", "``") + "`(" + string.Join(", ", parameters.Select((p, i) => "@a" + i)) + ")", connection);
+        using var command = new MySqlCommand("CALL `" + MariaDbName(procedure).Replace("`", "``") + "`(" + string.Join(", ", parameters.Select((p, i) => "@a" + i)) + ")", connection);
         for (int i = 0; i < parameters.Count; i++)
         {
             if (!sent.TryGetValue(TsqlName(parameters[i].Name), out object value))
