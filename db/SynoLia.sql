@@ -502,4 +502,185 @@ BEGIN
   WHERE t.TourPlanDetailId = p_TourPlanDetailId;
 END //
 
+-- Products: the row by id, inactive ones included (the caller leaves those out).
+CREATE PROCEDURE ProductMaster_Get(IN p_ProductId BIGINT)
+BEGIN
+  SELECT ProductId, ProductCode, ProductName, ProductDescription, Pack, MRP, PTR, Status
+  FROM ProductMaster WHERE ProductId = p_ProductId;
+END //
+
+-- Active products, filtered by each id that is given and by the keyword on name, code or description.
+CREATE PROCEDURE ProductMaster_Get_By_CategoryId_SubCategoryId_BrandId(IN p_CategoryId BIGINT, IN p_SubCategoryId BIGINT,
+  IN p_BrandId BIGINT, IN p_SearchKeyword VARCHAR(200))
+BEGIN
+  SELECT p.ProductId, p.ProductCode, p.ProductName, p.ProductDescription, p.Pack, p.MRP, p.PTR, p.VideoLink,
+    c.CategoryName, sc.SubCategoryName AS subCategoryName, b.BrandName
+  FROM ProductMaster p
+  LEFT JOIN CategoryMaster c ON c.CategoryId = p.CategoryId
+  LEFT JOIN SubCategoryMaster sc ON sc.SubCategoryId = p.SubCategoryId
+  LEFT JOIN BrandMaster b ON b.BrandId = p.BrandId
+  WHERE p.Status = 1
+    AND (p_CategoryId IS NULL OR p.CategoryId = p_CategoryId)
+    AND (p_SubCategoryId IS NULL OR p.SubCategoryId = p_SubCategoryId)
+    AND (p_BrandId IS NULL OR p.BrandId = p_BrandId)
+    AND (IFNULL(p_SearchKeyword, '') = '' OR p.ProductName LIKE CONCAT('%', p_SearchKeyword, '%')
+         OR p.ProductCode LIKE CONCAT('%', p_SearchKeyword, '%') OR p.ProductDescription LIKE CONCAT('%', p_SearchKeyword, '%'))
+  ORDER BY p.ProductName, p.ProductId;
+END //
+
+CREATE PROCEDURE ProductImage_Get_By_ProductId(IN p_ProductId BIGINT)
+BEGIN
+  SELECT ProductImageName FROM ProductImage WHERE ProductId = p_ProductId ORDER BY ProductImageId;
+END //
+
+CREATE PROCEDURE Product_COA_Get_By_ProductId(IN p_ProductId BIGINT)
+BEGIN
+  SELECT COAFileName FROM ProductCOA WHERE ProductId = p_ProductId ORDER BY ProductCOAId;
+END //
+
+CREATE PROCEDURE Order_Products_PTR_Amount_Get_By_ProductId(IN p_ProductId BIGINT)
+BEGIN
+  SELECT PTR FROM ProductMaster WHERE ProductId = p_ProductId;
+END //
+
+-- Stockists linked to the employee; StockistId 0 means all of them.
+CREATE PROCEDURE StockistMaster_Get_4_App(IN p_StockistId BIGINT, IN p_EmployeeId BIGINT)
+BEGIN
+  SELECT s.StockistId, s.StockistName, s.Email, s.ContactNo, s.Address1, s.Address2, s.Address3, s.CreatedDateTime
+  FROM StockistMaster s JOIN StockistEmployee se ON se.StockistId = s.StockistId
+  WHERE se.EmployeeId = p_EmployeeId AND (p_StockistId = 0 OR s.StockistId = p_StockistId)
+  ORDER BY s.StockistName, s.StockistId;
+END //
+
+-- Schemes: the active ones valid today that an order of this value is eligible for.
+CREATE PROCEDURE SchemeMaster_Get_By_EligibilityPrice(IN p_EligibilityPrice DOUBLE)
+BEGIN
+  SELECT SchemeId, SchemeName, SchemeDescription, SchemePhoto, EligibilityCriteriaPrice, Quantity
+  FROM SchemeMaster
+  WHERE IsActive = 1 AND CURDATE() BETWEEN ValidFrom AND ValidTo AND EligibilityCriteriaPrice <= p_EligibilityPrice
+  ORDER BY EligibilityCriteriaPrice DESC, SchemeId;
+END //
+
+-- Up to Quantity unused vouchers (scratch cards) of the scheme, each with its product's image.
+CREATE PROCEDURE SchemeVouchers_Get_By_SchemeId_V2(IN p_SchemeId BIGINT, IN p_Quantity SMALLINT)
+BEGIN
+  SELECT v.VoucherId, v.SchemeId, v.ProductId, v.VoucherCode, p.ProductName,
+    (SELECT i.ProductImageName FROM ProductImage i WHERE i.ProductId = v.ProductId ORDER BY i.ProductImageId LIMIT 1) AS ProductImageName
+  FROM SchemeVouchers v JOIN ProductMaster p ON p.ProductId = v.ProductId
+  WHERE v.SchemeId = p_SchemeId AND v.IsUsed = 0
+  ORDER BY v.VoucherId
+  LIMIT p_Quantity;
+END //
+
+-- The active schemes valid today that are offered to the customer type.
+CREATE PROCEDURE SchemeMaster_Get_4_BusinessPartner(IN p_CustomerTypeId INT, IN p_BusinessPartnerId BIGINT)
+BEGIN
+  SELECT s.SchemeId, s.SchemeName, s.SchemeDescription, s.SchemePhoto, s.EligibilityCriteriaPrice, s.ValidFrom, s.ValidTo
+  FROM SchemeMaster s JOIN SchemeCustomerType sc ON sc.SchemeId = s.SchemeId
+  WHERE sc.CustomerTypeId = p_CustomerTypeId AND s.IsActive = 1 AND CURDATE() BETWEEN s.ValidFrom AND s.ValidTo
+  ORDER BY s.ValidTo, s.SchemeId;
+END //
+
+-- Tour plans and visits
+CREATE PROCEDURE TourPlan_Check_For_Employee_By_EmployeeId_TourPlanDetailId(IN p_EmployeeId BIGINT, IN p_TourPlanDetailId BIGINT)
+BEGIN
+  SELECT COUNT(*) FROM TourPlanDetail WHERE TourPlanDetailId = p_TourPlanDetailId AND EmployeeId = p_EmployeeId;
+END //
+
+-- latitude|longitude recorded when the visit's tour started (status 1).
+-- Visit_Detail_Latitude_Longitude_From_APP_Get_TourStart_LatLong_By_TourPlanDetailId: MariaDB names have at most 64 characters, so the SQL Server stand-in calls it by its first 64.
+CREATE PROCEDURE Visit_Detail_Latitude_Longitude_From_APP_Get_TourStart_LatLong_B(IN p_TourPlanDetailId BIGINT)
+BEGIN
+  SELECT CONCAT(Latitude, '|', Longitude) FROM VisitDetailLatitudeLongitudeFromApp
+  WHERE TourPlanDetailId = p_TourPlanDetailId AND VisitStatus = 1
+  ORDER BY VisitDetailId DESC LIMIT 1;
+END //
+
+-- One status event of a visit.
+CREATE PROCEDURE Visit_Detail_Latitude_Longitude_From_APP_Save(IN p_TourPlanDetailId BIGINT, IN p_TourStartDateTime DATETIME,
+  IN p_Latitude VARCHAR(50), IN p_Longitude VARCHAR(50), IN p_TourEndDateTime DATETIME, IN p_VisitStatus INT,
+  IN p_BMMeetingOptionId INT, IN p_OtherRemark VARCHAR(500), IN p_EmployeeId BIGINT, IN p_TourReachedDestinationDateTime DATETIME,
+  IN p_TourMeetingStartedDateTime DATETIME, IN p_KMTravelled DOUBLE, IN p_TravellingWithParentId BIGINT)
+BEGIN
+  INSERT INTO VisitDetailLatitudeLongitudeFromApp (TourPlanDetailId, EmployeeId, VisitStatus, Latitude, Longitude,
+    TourStartDateTime, TourReachedDestinationDateTime, TourMeetingStartedDateTime, TourEndDateTime, BMMeetingOptionId,
+    OtherRemark, KMTravelled, TravellingWithParentId, CreatedDateTime)
+  VALUES (p_TourPlanDetailId, p_EmployeeId, p_VisitStatus, p_Latitude, p_Longitude, p_TourStartDateTime,
+    p_TourReachedDestinationDateTime, p_TourMeetingStartedDateTime, p_TourEndDateTime, p_BMMeetingOptionId, p_OtherRemark,
+    p_KMTravelled, p_TravellingWithParentId, NOW());
+END //
+
+-- Orders
+CREATE PROCEDURE Order_Get_OrderNo_Latest()
+BEGIN
+  SELECT OrderNo FROM Orders ORDER BY OrderId DESC LIMIT 1;
+END //
+
+-- An order header on a visit; the partner is the one the tour plan detail is for. Returns the new OrderId.
+CREATE PROCEDURE Order_Save_Via_App(IN p_OrderNo VARCHAR(20), IN p_TourPlanDetailId BIGINT, IN p_EmployeeId BIGINT,
+  IN p_StockistId BIGINT, IN p_TotalAmount DOUBLE, IN p_Remark VARCHAR(500), IN p_OrderViaEmployee TINYINT(1))
+BEGIN
+  INSERT INTO Orders (OrderNo, TourPlanDetailId, EmployeeId, BusinessPartnerId, StockistId, TotalAmount, Remark, OrderViaEmployee, CreatedDateTime)
+  VALUES (p_OrderNo, p_TourPlanDetailId, p_EmployeeId,
+    (SELECT BusinessPartnerId FROM TourPlanDetail WHERE TourPlanDetailId = p_TourPlanDetailId),
+    p_StockistId, p_TotalAmount, p_Remark, p_OrderViaEmployee, NOW());
+  SELECT LAST_INSERT_ID();
+END //
+
+-- An order header for a partner, without a tour plan. Returns the new OrderId.
+CREATE PROCEDURE Order_Save_Via_App_By_BusinessPartner(IN p_OrderNo VARCHAR(20), IN p_StockistId BIGINT, IN p_TotalAmount DOUBLE,
+  IN p_Remark VARCHAR(500), IN p_OrderViaEmployee TINYINT(1), IN p_BusinessPartnerId BIGINT, IN p_EmployeeId BIGINT)
+BEGIN
+  INSERT INTO Orders (OrderNo, TourPlanDetailId, EmployeeId, BusinessPartnerId, StockistId, TotalAmount, Remark, OrderViaEmployee, CreatedDateTime)
+  VALUES (p_OrderNo, NULL, p_EmployeeId, p_BusinessPartnerId, p_StockistId, p_TotalAmount, p_Remark, p_OrderViaEmployee, NOW());
+  SELECT LAST_INSERT_ID();
+END //
+
+-- One order line; an opted voucher is marked used so that it is not handed out again.
+CREATE PROCEDURE Order_Products_Save_Via_App(IN p_OrderId BIGINT, IN p_ProductId BIGINT, IN p_Qty INT, IN p_Amount DOUBLE,
+  IN p_SchemeOpted TINYINT(1), IN p_VoucherId BIGINT, IN p_SchemeId BIGINT)
+BEGIN
+  INSERT INTO OrderProducts (OrderId, ProductId, Qty, Amount, SchemeOpted, VoucherId, SchemeId)
+  VALUES (p_OrderId, p_ProductId, p_Qty, p_Amount, p_SchemeOpted, p_VoucherId, p_SchemeId);
+  IF p_SchemeOpted = 1 AND p_VoucherId > 0 THEN
+    UPDATE SchemeVouchers SET IsUsed = 1, OrderId = p_OrderId WHERE VoucherId = p_VoucherId;
+  END IF;
+END //
+
+-- The order mail: the lines with the header repeated, then the stockist, the employee and the partner.
+CREATE PROCEDURE Order_Details_Get_By_OrderId(IN p_OrderId BIGINT)
+BEGIN
+  SELECT o.OrderNo, o.CreatedDateTime, o.TotalAmount, p.ProductName, p.ProductDescription,
+    (SELECT i.ProductImageName FROM ProductImage i WHERE i.ProductId = op.ProductId ORDER BY i.ProductImageId LIMIT 1) AS ProductImageName,
+    op.SchemeId, s.SchemeName, v.VoucherCode, op.Qty, op.Amount AS PTR
+  FROM Orders o
+  JOIN OrderProducts op ON op.OrderId = o.OrderId
+  JOIN ProductMaster p ON p.ProductId = op.ProductId
+  LEFT JOIN SchemeMaster s ON s.SchemeId = op.SchemeId
+  LEFT JOIN SchemeVouchers v ON v.VoucherId = op.VoucherId
+  WHERE o.OrderId = p_OrderId
+  ORDER BY op.OrderProductId;
+END //
+
+CREATE PROCEDURE Order_Get_Stockist_By_OrderId(IN p_OrderId BIGINT)
+BEGIN
+  SELECT s.StockistName, s.Email, s.ContactNo
+  FROM Orders o JOIN StockistMaster s ON s.StockistId = o.StockistId
+  WHERE o.OrderId = p_OrderId;
+END //
+
+CREATE PROCEDURE Order_Get_Employee_By_OrderId(IN p_OrderId BIGINT)
+BEGIN
+  SELECT e.EmployeeCode, CONCAT(e.FirstName, ' ', e.LastName) AS Name, e.HQName, e.OfficialEmailId AS Email, e.DesignationName
+  FROM Orders o JOIN EmployeeMaster e ON e.EmployeeId = o.EmployeeId
+  WHERE o.OrderId = p_OrderId;
+END //
+
+CREATE PROCEDURE Order_Get_BusinessPartner_By_OrderId(IN p_OrderId BIGINT)
+BEGIN
+  SELECT b.BusinessName, b.EmailId AS Email, b.Phone1, b.Address1
+  FROM Orders o JOIN BusinessPartnerMaster b ON b.BusinessPartnerId = o.BusinessPartnerId
+  WHERE o.OrderId = p_OrderId;
+END //
+
 DELIMITER ;
