@@ -233,8 +233,8 @@ namespace SynoLia
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     sTemplate.Append("<tr>");
-                    sTemplate.Append("<td align=\"left\" align=\"left\">" + Convert.ToString("EmployeeCode") + "</td>");
-                    sTemplate.Append("<td align=\"left\">" + Convert.ToString("Name") + "</td>");
+                    sTemplate.Append("<td align=\"left\" align=\"left\">" + Convert.ToString(dr["EmployeeCode"]) + "</td>");
+                    sTemplate.Append("<td align=\"left\">" + Convert.ToString(dr["Name"]) + "</td>");
                     sTemplate.Append("<td align=\"left\">" + Convert.ToString(dr["HQname"]) + "</td>");
                     sTemplate.Append("<td width=\"80px\" align=\"left\">" + Convert.ToString(dr["Email"]) + "</td>");
                     sTemplate.Append("<td width=\"100px\" align=\"left\">" + Convert.ToString(dr["DesignationName"]) + "</td>");
@@ -267,7 +267,7 @@ namespace SynoLia
                 foreach (DataRow dr in ds.Tables[0].Rows)
                 {
                     sTemplate.Append("<tr>");
-                    sTemplate.Append("<td align=\"left\" align=\"left\">" + Convert.ToString("BusinessName") + "</td>");
+                    sTemplate.Append("<td align=\"left\" align=\"left\">" + Convert.ToString(dr["BusinessName"]) + "</td>");
                     sTemplate.Append("<td align=\"left\">" + Convert.ToString("") + "</td>");
                     sTemplate.Append("<td align=\"left\">" + Convert.ToString(dr["Email"]) + "</td>");
                     sTemplate.Append("<td width=\"80px\" align=\"left\">" + Convert.ToString(dr["Phone1"]) + "</td>");
