@@ -51,6 +51,8 @@ echo $! >"$run/sqlserver.pid"
 wait_for_port 14330
 
 stop smtp
-setsid /usr/bin/python3 -u -m aiosmtpd -n -l 127.0.0.1:2525 >"$run/smtp.log" 2>&1 &
+# Mono's SmtpClient sends a plain-ASCII HTML body as one 7-bit line, longer than aiosmtpd's default limit.
+setsid /usr/bin/python3 -u -c "from aiosmtpd.smtp import SMTP; SMTP.line_length_limit = 1 << 20
+from aiosmtpd.main import main; main()" -n -l 127.0.0.1:2525 >"$run/smtp.log" 2>&1 &
 echo $! >"$run/smtp.pid"
 wait_for_port 2525
