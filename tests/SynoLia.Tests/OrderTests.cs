@@ -1,0 +1,106 @@
+using System;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SynoLia.Tests
+{
+    public class OrderTests
+    {
+        readonly Service1 service = new Service1();
+        readonly long zonalManager = Data.Employee(), regionalManager, employee, partner, stockist, product, scheme, voucher;
+        readonly string session;
+
+        public OrderTests()
+        {
+            regionalManager = Data.Employee(zonalManager);
+            employee = Data.Employee(regionalManager);
+            session = Data.EmployeeSession(employee);
+            partner = Data.Partner(employee);
+            stockist = Data.Insert("INSERT INTO StockistMaster (StockistName, Email, ContactNo, CreatedDateTime) VALUES ('Pune Distributors', 'pd@st.example', '020', NOW())");
+            product = Data.Product(100);
+            scheme = Data.Scheme(50000, 1);
+            voucher = Data.Voucher(scheme, product);
+        }
+
+        string Order(long? tourPlanDetailId)
+        {
+            return Data.Request(
+                new { EmployeeId = employee.ToString(), SessionId = session, DeviceID = "d1", StockistId = stockist.ToString(), TourPlanDetailId = tourPlanDetailId.ToString(), TotalAmount = "1300", Remark = "urgent", BusinessPartnerId = partner.ToString() },
+                new[] { new { ProductId = product.ToString(), Qty = "12" } },
+                new[] { new { SchemeId = scheme.ToString(), ProductId = product.ToString(), SchemeOpted = "true", VoucherId = voucher.ToString() } });
+        }
+
+        /// <summary>The order number of a single success answer (an error entry follows when the mail fails).</summary>
+        static string OrderNo(string answer)
+        {
+            var entries = JArray.Parse(answer);
+            Assert.Equal("success", (string)Assert.Single(entries)["Status"]);
+            return ((string)entries[0]["StatusMsg"]).Replace("Order has been successfully placed. Order No:", "");
+        }
+
+        string Lines(string orderNo)
+        {
+            return (string)Data.Scalar("SELECT GROUP_CONCAT(CONCAT(op.ProductId, ' x', op.Qty, ' at ', op.Amount, ' ', op.SchemeOpted, '/', op.VoucherId, '/', op.SchemeId) ORDER BY op.OrderProductId) " +
+                                       "FROM Orders o JOIN OrderProducts op ON op.OrderId = o.OrderId WHERE o.OrderNo = @p0", orderNo);
+        }
+
+        string Email(long employeeId)
+        {
+            return Data.Code(employeeId) + "@corp.example";
+        }
+
+        [Fact]
+        public void Order_Placed_Via_APP_saves_the_order_and_its_lines_and_mails_it()
+        {
+            long tour = Data.TourPlan(employee, partner);
+
+            string orderNo = OrderNo(service.Order_Placed_Via_APP(Order(tour)));
+
+            Assert.Equal(1L, Data.Scalar("SELECT COUNT(*) FROM Orders WHERE OrderNo = @p0 AND TourPlanDetailId = @p1 AND BusinessPartnerId = @p2 AND StockistId = @p3 AND TotalAmount = 1300", orderNo, tour, partner, stockist));
+            Assert.Equal(product + " x12 at 100 0/0/0," + product + " x1 at 100 1/" + voucher + "/" + scheme, Lines(orderNo));
+            Assert.Equal(1, Convert.ToInt32(Data.Scalar("SELECT IsUsed FROM SchemeVouchers WHERE VoucherId = @p0", voucher)));
+            string mail = Data.Mail("Subject: Your DrareNix Order No: " + orderNo);
+            Assert.Contains("Cc: " + Data.Scalar("SELECT EmailId FROM BusinessPartnerMaster WHERE BusinessPartnerId = @p0", partner) +
+                            ", " + Email(regionalManager) + ", " + Email(zonalManager) + ", orders@orderdesk.example", mail);
+            Assert.Contains(Data.Code(employee) + "</td><td align=\"left\">Asha " + Data.Code(employee) + "</td>", mail);
+            Assert.Contains((string)Data.Scalar("SELECT BusinessName FROM BusinessPartnerMaster WHERE BusinessPartnerId = @p0", partner) + "</td>", mail);
+            Assert.Contains((string)Data.Scalar("SELECT VoucherCode FROM SchemeVouchers WHERE VoucherId = @p0", voucher), mail);
+        }
+
+        [Fact]
+        public void An_order_on_another_employees_tour_plan_is_refused()
+        {
+            long othersTour = Data.TourPlan(Data.Employee(), partner);
+
+            var answer = Data.Answer(service.Order_Placed_Via_APP(Order(othersTour)));
+
+            Assert.Equal("Something went wrong. Tour Details by Employee does not match", (string)answer["StatusMsg"]);
+        }
+
+        [Fact]
+        public void Employee_Direct_Order_Placed_Via_APP_4_BPartner_saves_the_partners_order_and_mails_it()
+        {
+            string orderNo = OrderNo(service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null)));
+
+            Assert.Equal(1L, Data.Scalar("SELECT COUNT(*) FROM Orders WHERE OrderNo = @p0 AND TourPlanDetailId IS NULL AND BusinessPartnerId = @p1 AND EmployeeId = @p2", orderNo, partner, employee));
+            Assert.Equal(product + " x12 at 100 0/0/0," + product + " x1 at 100 1/" + voucher + "/" + scheme, Lines(orderNo));
+            string mail = Data.Mail("Subject: Your BradetoHealth Order No: " + orderNo);
+            Assert.Contains("To: " + Email(employee), mail);
+            Assert.Contains(Data.Code(employee) + "</td><td align=\"left\">Asha " + Data.Code(employee) + "</td>", mail);
+        }
+
+        [Fact]
+        public void Order_numbers_run_on_within_the_fiscal_year_and_start_again_in_a_new_one()
+        {
+            DateTime now = DateTime.Now;
+            string year = now.Month < 4 ? now.AddYears(-1).ToString("yy") + now.ToString("yy") : now.ToString("yy") + now.AddYears(1).ToString("yy");
+            // the start of a fiscal year: the latest order is of an earlier year
+            Data.Scalar("DELETE op FROM OrderProducts op JOIN Orders o ON o.OrderId = op.OrderId WHERE o.OrderNo LIKE CONCAT(@p0, '/%'); " +
+                        "DELETE FROM Orders WHERE OrderNo LIKE CONCAT(@p0, '/%')", year);
+            Data.Insert("INSERT INTO Orders (OrderNo, EmployeeId, CreatedDateTime) VALUES (@p0, @p1, NOW())", Data.Unique("1920/"), employee);
+
+            Assert.Equal(year + "/0001", OrderNo(service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null))));
+            Assert.Equal(year + "/0002", OrderNo(service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null))));
+        }
+    }
+}
