@@ -157,10 +157,10 @@ class TdsSession(TcpClient client, string mariaDb)
             w.Write(0);   // return status
             WriteDone(w, 0xFE, 0, 0, 0);
         }
-        catch (Exception e) when (e is MySqlException || e is TdsError)
+        catch (Exception e)
         {
             w.BaseStream.SetLength(0);
-            WriteError(w, e is TdsError error ? error.Number : ((MySqlException)e).Number, e.Message, name);
+            WriteError(w, e is TdsError error ? error.Number : e is MySqlException mariaDbError ? mariaDbError.Number : 50000, e.Message, name);
             WriteDone(w, 0xFE, 0x02, 0, 0);
         }
     }
