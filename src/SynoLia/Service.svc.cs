@@ -222,7 +222,7 @@ namespace SynoLia
                                 row3.Add("Status", "success");
                                 CustomArray.Add(row3);
                                 responseData = serializer.Serialize(CustomArray);
-                                responseData = responseData.Replace(@"\", string.Empty);
+                                responseData = responseData.Replace(@"\u0026", "&");
                                 #endregion
                             }
                             else

@@ -110,10 +110,9 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 objArrayPara.Add(row);
                                 Jresult = serializer.Serialize(objArrayPara);
-                                // This strips every backslash from the serialized text, including
-                                // the ones the serializer added as escapes. The "u0026"
-                                // replacement on return depends on this step having run first.
-                                Jresult = Jresult.Replace("\\", "");
+                                // This turns the serializer's "\u0026" back into "&". Its other
+                                // escapes stay, so quotes and backslashes keep the JSON valid.
+                                Jresult = Jresult.Replace("\\u0026", "&");
                             }
                             else
                             {
@@ -295,9 +294,9 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 objArrayPara.Add(row);
                                 Jresult = serializer.Serialize(objArrayPara);
-                                // Backslashes are removed here so that the "u0026" and "amp;"
-                                // replacements on return can match.
-                                Jresult = Jresult.Replace("\\", "");
+                                // "\u0026" becomes "&" here so that the "&amp;" replacement on
+                                // return can match.
+                                Jresult = Jresult.Replace("\\u0026", "&");
                             }
                             else
                             {
@@ -327,10 +326,10 @@ namespace SynoLia
                 FinalList.Add(row);
                 Jresult = serializer.Serialize(FinalList);
             }
-            // Besides restoring "&" from "u0026", this also deletes every "amp;". Text stored as
+            // Besides restoring "&" from "u0026", this also turns every "&amp;" into "&". Text stored as
             // "&amp;" therefore reaches the client as "&". Other methods here do not do this
             // second replacement.
-            return (Jresult.Replace("u0026", "&").Replace("amp;", ""));
+            return (Jresult.Replace("u0026", "&").Replace("&amp;", "&"));
         }
 
         /// <summary>
@@ -409,7 +408,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 objArrayPara.Add(row);
                                 Jresult = serializer.Serialize(objArrayPara);
-                                Jresult = Jresult.Replace("\\", "");
+                                Jresult = Jresult.Replace("\\u0026", "&");
                             }
                             else
                             {
@@ -564,7 +563,7 @@ namespace SynoLia
                                     row.Add("StatusMsg", "Select below available scratch cards.");
                                     objArrayPara.Add(row);
                                     Jresult = serializer.Serialize(objArrayPara);
-                                    Jresult = Jresult.Replace("\\", "");
+                                    Jresult = Jresult.Replace("\\u0026", "&");
                                 }
                                 else
                                 {
@@ -688,7 +687,7 @@ namespace SynoLia
                                     row.Add("StatusMsg", "success");
                                     objArrayPara.Add(row);
                                     Jresult = serializer.Serialize(objArrayPara);
-                                    Jresult = Jresult.Replace("\\", "");
+                                    Jresult = Jresult.Replace("\\u0026", "&");
                                 }
                                 else
                                 {

@@ -273,7 +273,7 @@ namespace SynoLia
                                 jsonMain.Add(dict);
 
                                 outputVarible = json_serialiser.Serialize(jsonMain);
-                                outputVarible = outputVarible.Replace("\\", "");
+                                outputVarible = outputVarible.Replace("\\u0026", "&");
                             }
                             else
                             {
@@ -417,7 +417,7 @@ namespace SynoLia
                                 jsonMain.Add(dict);
 
                                 outputVarible = json_serialiser.Serialize(jsonMain);
-                                outputVarible = outputVarible.Replace("\\", "");
+                                outputVarible = outputVarible.Replace("\\u0026", "&");
                             }
                             else
                             {
@@ -525,7 +525,7 @@ namespace SynoLia
                                 jsonMain.Add(dict);
 
                                 outputVarible = json_serialiser.Serialize(jsonMain);
-                                outputVarible = outputVarible.Replace("\\", "");
+                                outputVarible = outputVarible.Replace("\\u0026", "&");
                             }
                             else
                             {

@@ -269,7 +269,7 @@ namespace SynoLia
                 dbResponseInfoObject.Add("TotalRecords", totalrecords.ToString());
                 userdbResponseInfo.Add(dbResponseInfoObject);
                 outMessage = jsonSerializer.Serialize(userdbResponseInfo);
-                outMessage = outMessage.Replace("\\", "");
+                outMessage = outMessage.Replace("\\u0026", "&");
               }
               else
               {
@@ -362,7 +362,7 @@ namespace SynoLia
                 dbResponseInfoObject.Add("Status", "success");
                 userdbResponseInfo.Add(dbResponseInfoObject);
                 outMessage = jsonSerializer.Serialize(userdbResponseInfo);
-                outMessage = outMessage.Replace("\\", "");
+                outMessage = outMessage.Replace("\\u0026", "&");
               }
               else
               {
@@ -451,7 +451,7 @@ namespace SynoLia
                 dbResponseInfoObject.Add("Status", "success");
                 userdbResponseInfo.Add(dbResponseInfoObject);
                 outMessage = jsonSerializer.Serialize(userdbResponseInfo);
-                outMessage = outMessage.Replace("\\", "");
+                outMessage = outMessage.Replace("\\u0026", "&");
               }
               else
               {
@@ -529,7 +529,7 @@ namespace SynoLia
               dbResponseInfoObject.Add("StatusMsg", "Business Partner successfully deleted.");
               userdbResponseInfo.Add(dbResponseInfoObject);
               outMessage = jsonSerializer.Serialize(userdbResponseInfo);
-              outMessage = outMessage.Replace("\\", "");
+              outMessage = outMessage.Replace("\\u0026", "&");
             }
             else
             {

@@ -80,7 +80,7 @@ namespace SynoLia.Tests
         public void BusinessPartner_Get_List_pages_the_partners_that_match_the_search()
         {
             string prefix = Data.Unique("Kumar");
-            for (int i = 0; i < 12; i++) Data.Partner(employee, prefix + " Store " + i.ToString("D2"));
+            for (int i = 0; i < 12; i++) Data.Partner(employee, prefix + " O'Neil \"Store\" " + i.ToString("D2"));
             Data.Partner(employee, Data.Unique("Other "));
             Func<int, string> page = index => service.BusinessPartner_Get_List(Data.Request(new
             {
@@ -92,13 +92,13 @@ namespace SynoLia.Tests
 
             Assert.Equal("12", (string)first["TotalRecords"]);
             Assert.Equal(10, first["responseData"].Count());
-            Assert.Equal(new[] { prefix + " Store 10", prefix + " Store 11" }, second["responseData"].Select(p => (string)p["BusinessName"]));
+            Assert.Equal(new[] { prefix + " O'Neil \"Store\" 10", prefix + " O'Neil \"Store\" 11" }, second["responseData"].Select(p => (string)p["BusinessName"]));
         }
 
         [Fact]
         public void BusinessPartner_Get_List_All_lists_the_employees_partners_with_their_area()
         {
-            string area = Data.Unique("Area ");
+            string area = Data.Unique("Area \"O'Hara\" ");
             long city = Data.Insert("INSERT INTO CityMaster (StateId, CityName, CreatedDateTime) VALUES (@p0, 'Pune', NOW())",
                 Data.Insert("INSERT INTO StateMaster (StateName, CreatedDateTime) VALUES (@p0, NOW())", Data.Unique("State ")));
             long partner = Data.Partner(employee);
@@ -114,7 +114,7 @@ namespace SynoLia.Tests
         [Fact]
         public void BusinessPartner_Get_List_By_BusinessPartnerId_gives_the_partners_details()
         {
-            string name = Data.Unique("Shah Medicals ");
+            string name = Data.Unique("Shah's \"Medicals\" ");
             service.BusinessPartner_Save_Via_App(Data.Request(Registration(name, "Goa", "Panaji", "Miramar", Data.CustomerType())));
             long partner = Convert.ToInt64(Data.Scalar("SELECT BusinessPartnerId FROM BusinessPartnerMaster WHERE BusinessName = @p0", name));
 

@@ -31,6 +31,7 @@ namespace SynoLia.Tests
             var left = Data.Answer(service.BP_Master_ProductDetail_By_ProductId(PartnerRequest(partner, new { ProductId = inactive.ToString() })));
 
             Assert.Equal(Data.Scalar("SELECT ProductName FROM ProductMaster WHERE ProductId = @p0", active), (string)found["responseData"].Single()["ProductName"]);
+            Assert.Equal("Pain \"relief\" that's <fast>", (string)found["responseData"].Single()["ProductDescription"]);
             Assert.Equal("success", (string)left["Status"]);
             Assert.Empty(left["responseData"]);
         }
@@ -52,6 +53,7 @@ namespace SynoLia.Tests
             var found = answer["responseData"].Single();
             Assert.Equal(product, (long)found["ProductId"]);
             Assert.Equal("Pain", (string)found["subCategoryName"]);
+            Assert.Equal("Pain \"relief\" that's <fast>", (string)found["ProductDescription"]);
             Assert.Equal(100.0, (double)found["PTR"]);
             Assert.Equal(domain + "admin/media/product/calmo.jpg", (string)found["Images"].Single());
             Assert.Equal(domain + "admin/media/coa/calmo-coa.pdf", (string)found["COA"].Single());
@@ -62,7 +64,7 @@ namespace SynoLia.Tests
         {
             long employee = Data.Employee();
             long partner = Data.Partner(employee);
-            long stockist = Data.Insert("INSERT INTO StockistMaster (StockistName, Email, ContactNo, Address1, CreatedDateTime) VALUES ('Pune Distributors', 'pd@st.example', '020', 'Camp', '2025-03-04')");
+            long stockist = Data.Insert("INSERT INTO StockistMaster (StockistName, Email, ContactNo, Address1, CreatedDateTime) VALUES ('Pune \"Best\" Distributor''s', 'pd@st.example', '020', 'Camp', '2025-03-04')");
             Data.Scalar("INSERT INTO StockistEmployee VALUES (@p0, @p1)", stockist, employee);
             var host = Program.Start();
             try
@@ -74,6 +76,7 @@ namespace SynoLia.Tests
 
                 var found = Data.Answer(JsonConvert.DeserializeObject<string>(answer))["responseData"].Single();
                 Assert.Equal(stockist, (long)found["StockistId"]);
+                Assert.Equal("Pune \"Best\" Distributor's", (string)found["StockistName"]);
                 Assert.Equal("04/03/2025", (string)found["CreatedDateTime"]);
                 Assert.Equal("", (string)found["Address2"]);
             }
@@ -96,6 +99,7 @@ namespace SynoLia.Tests
 
             var found = answer["Schemes"].Single(s => (long)s["SchemeId"] == scheme);
             Assert.Equal(vouchers.Take(2), found["Voucher"].Select(v => (long)v["VoucherId"]));
+            Assert.Equal("Scratch 'n' win \"big\"", (string)found["SchemeDescription"]);
             Assert.DoesNotContain(answer["Schemes"], s => (double)s["EligibilityCriteriaPrice"] > 35000);
             Assert.Equal("No Records Found.", (string)refused["StatusMsg"]);
         }
@@ -112,6 +116,7 @@ namespace SynoLia.Tests
 
             Assert.Equal(Data.Scalar("SELECT SchemeName FROM SchemeMaster WHERE SchemeId = @p0", scheme), (string)found["SchemeName"]);
             Assert.Equal(40000.0, (double)found["SchemePrice"]);
+            Assert.Equal("Scratch 'n' win \"big\"", (string)found["SchemeDescription"]);
             Assert.Equal(domain + "img/scheme-imgs/card.png", (string)found["SchemePhoto"]);
             Assert.Equal(DateTime.Today.AddDays(1).ToString("dd/MM/yyyy"), (string)found["ValidTo"]);
         }

@@ -94,13 +94,13 @@ namespace SynoLia.Tests
         public static long Product(double ptr, bool active = true, long? subCategoryId = null)
         {
             return Insert("INSERT INTO ProductMaster (SubCategoryId, ProductCode, ProductName, ProductDescription, Pack, MRP, PTR, Status) " +
-                          "VALUES (@p0, @p1, CONCAT('Calmo ', @p1), 'Pain relief', '10x10', @p2 * 1.2, @p2, @p3)", subCategoryId, Unique("P"), ptr, active);
+                          "VALUES (@p0, @p1, CONCAT('Calmo ', @p1), 'Pain \"relief\" that''s <fast>', '10x10', @p2 * 1.2, @p2, @p3)", subCategoryId, Unique("P"), ptr, active);
         }
 
         public static long Scheme(double price, short quantity)
         {
             return Insert("INSERT INTO SchemeMaster (SchemeName, SchemeDescription, SchemePhoto, EligibilityCriteriaPrice, Quantity, ValidFrom, ValidTo) " +
-                          "VALUES (@p0, 'Scratch and win', 'card.png', @p1, @p2, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY)", Unique("Scheme "), price, quantity);
+                          "VALUES (@p0, 'Scratch ''n'' win \"big\"', 'card.png', @p1, @p2, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY)", Unique("Scheme "), price, quantity);
         }
 
         public static long Voucher(long schemeId, long productId)

@@ -68,11 +68,13 @@ namespace SynoLia.Tests
             long manager = Data.Employee();
             long first = Data.Employee(manager), second = Data.Employee(manager);
             Data.Employee(first);
+            Data.Scalar("UPDATE EmployeeMaster SET FirstName = 'Asha \"Ash\" D''Souza' WHERE EmployeeId = @p0", first);
 
             var answer = Data.Answer(service.Employee_List_Get_By_ParentEmployeeId(Data.Request(new { EmployeeId = manager.ToString(), SessionId = Data.EmployeeSession(manager), DeviceID = "d1" })));
 
             Assert.Equal("success", (string)answer["Status"]);
             Assert.Equal(new[] { Data.Code(first), Data.Code(second) }, answer["responseData"].Select(e => (string)e["EmployeeCode"]));
+            Assert.Equal("Asha \"Ash\" D'Souza", (string)answer["responseData"][0]["FirstName"]);
         }
 
         [Fact]
