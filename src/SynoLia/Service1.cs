@@ -157,7 +157,7 @@ namespace SynoLia
 
                             sqlParameters = SqlHelper.Set_SQL_Parameters(PSP_Parameter, POP_Paramter);
 
-                            SqlHelper.ExecuteReader(connString, CommandType.StoredProcedure, "Visit_Detail_Latitude_Longitude_From_APP_Save", sqlParameters.ToArray());
+                            SqlHelper.ExecuteReader(connString, CommandType.StoredProcedure, "Visit_Detail_Latitude_Longitude_From_APP_Save", sqlParameters.ToArray()).Close();
 
                             {
                                 // Response to Front End
