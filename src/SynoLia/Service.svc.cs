@@ -285,7 +285,7 @@ namespace SynoLia
                     if (!dtJson.Columns.Contains("StockistId")) { throw new Exception("StockistId Missing"); }
                     if (!dtJson.Columns.Contains("TotalAmount")) { throw new Exception("TotalAmount Missing"); }
                     if (!dtJson.Columns.Contains("Remark")) { throw new Exception("Remark Missing"); }
-                    if (!dtProduct.Columns.Contains("ProductId")) { throw new Exception("ProductId Missing in Product Details"); }
+                    if (dtProduct == null || !dtProduct.Columns.Contains("ProductId")) { throw new Exception("ProductId Missing in Product Details"); }
                     string PartnerId = Convert.ToString(dtJson.Rows[0]["BusinessPartnerId"]);
                     string EmployeeId = Convert.ToString(dtJson.Rows[0]["EmployeeId"]);
                     string SessionId = Convert.ToString(dtJson.Rows[0]["SessionId"]);
@@ -312,15 +312,24 @@ namespace SynoLia
                             if (partnerId > 0)
                             {
                                 bool OredrViaEmployee = true;
-                                OrderNumber = Order_Get_New_OrderNo();
-                                #region Params
-                                string[] parameters = { "@OrderNo", "@StockistId", "@TotalAmount", "@Remark", "@OrderViaEmployee", "@BusinessPartnerId", "@EmployeeId" };
-                                object[] values = { OrderNumber, Stockist, TotalAmount, Remark, OredrViaEmployee, partnerId, userId };
-                                sqlParams = new List<SqlParameter>();
-                                sqlParams = SqlHelper.Set_SQL_Parameters(parameters, values);
-                                #endregion
+                                // Every line is read before the order is saved, so that a wrong line saves nothing
+                                foreach (DataRow dr in dtProduct.Rows) { Convert.ToInt64(dr["ProductId"]); Convert.ToInt16(dr["Qty"]); }
+                                if (dtOffers != null)
+                                    foreach (DataRow dr in dtOffers.Rows) { Convert.ToInt64(dr["SchemeId"]); Convert.ToInt64(dr["ProductId"]); Convert.ToBoolean(dr["SchemeOpted"]); Convert.ToInt64(dr["VoucherId"]); }
+                                long OrderId;
+                                // One order at a time takes the next number and saves its header under it
+                                lock (OrderNoLock)
+                                {
+                                    OrderNumber = Order_Get_New_OrderNo();
+                                    #region Params
+                                    string[] parameters = { "@OrderNo", "@StockistId", "@TotalAmount", "@Remark", "@OrderViaEmployee", "@BusinessPartnerId", "@EmployeeId" };
+                                    object[] values = { OrderNumber, Stockist, TotalAmount, Remark, OredrViaEmployee, partnerId, userId };
+                                    sqlParams = new List<SqlParameter>();
+                                    sqlParams = SqlHelper.Set_SQL_Parameters(parameters, values);
+                                    #endregion
 
-                                long OrderId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, CommandType.StoredProcedure, "Order_Save_Via_App_By_BusinessPartner", sqlParams.ToArray()));
+                                    OrderId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, CommandType.StoredProcedure, "Order_Save_Via_App_By_BusinessPartner", sqlParams.ToArray()));
+                                }
                                 #region Order_Products
                                 if (OrderId > 0)
                                 {
@@ -363,6 +372,7 @@ namespace SynoLia
                                         }
                                     }
                                 }
+                                else { throw new Exception("Something went wrong. Order has not been saved."); }
                                 #endregion
                                 row = new Dictionary<string, object>();
                                 row.Add("Status", "success");
@@ -407,10 +417,16 @@ namespace SynoLia
             }
             catch (Exception ex)
             {
-                row = new Dictionary<string, object>();
-                row.Add("Status", "error");
-                row.Add("StatusMsg", ex.Message.ToString());
-                rows.Add(row);
+                // Once the order is placed, a failure of its mail is told in the success entry:
+                // a second, error entry would have the app place the order again.
+                if (rows.Count > 0) { rows[0]["StatusMsg"] += " Mail not sent: " + ex.Message.ToString(); }
+                else
+                {
+                    row = new Dictionary<string, object>();
+                    row.Add("Status", "error");
+                    row.Add("StatusMsg", ex.Message.ToString());
+                    rows.Add(row);
+                }
                 responseData = serializer.Serialize(rows);
             }
             return responseData;

@@ -596,7 +596,7 @@ namespace SynoLia
                     if (!dtMain.Columns.Contains("TotalAmount")) throw new Exception("TotalAmount Missing");
                     if (!dtMain.Columns.Contains("Remark")) throw new Exception("Remark Missing");
 
-                    if (!dtProduct.Columns.Contains("ProductId")) throw new Exception("ProductId Missing in Product Details");
+                    if (dtProduct == null || !dtProduct.Columns.Contains("ProductId")) throw new Exception("ProductId Missing in Product Details");
 
                     // Basic Validation of Input
                     string employeeId = Convert.ToString(dtMain.Rows[0]["EmployeeId"]);
@@ -645,16 +645,26 @@ namespace SynoLia
                             {
                                 Boolean OrderViaEmployee = true;
 
-                                OrderNo = Order_Get_New_OrderNo();
-                                // For Order Header
-                                string[] spOrderParameter = { "@OrderNo", "@TourPlanDetailId", "@EmployeeId", "@StockistId", "@TotalAmount", "@Remark", "@OrderViaEmployee" };
-                                object[] objOrderParameter = { OrderNo, lTourPlanDetailId, lEmployeeId, lStockistID, lTotalAmount, remark,
-                                                                 OrderViaEmployee
-                                                             };
-                                sqlParameters = new List<SqlParameter>();
-                                sqlParameters = SqlHelper.Set_SQL_Parameters(spOrderParameter, objOrderParameter);
+                                // Every line is read before the order is saved, so that a wrong line saves nothing
+                                foreach (DataRow Data in dtProduct.Rows) { Convert.ToInt64(Data["ProductId"]); Convert.ToInt16(Data["Qty"]); }
+                                if (dtScheme != null)
+                                    foreach (DataRow Data in dtScheme.Rows) { Convert.ToInt64(Data["SchemeId"]); Convert.ToInt64(Data["ProductId"]); Convert.ToBoolean(Data["SchemeOpted"]); Convert.ToInt64(Data["VoucherId"]); }
 
-                                Int64 iOrderId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, CommandType.StoredProcedure, "Order_Save_Via_App", sqlParameters.ToArray()));
+                                Int64 iOrderId;
+                                // One order at a time takes the next number and saves its header under it
+                                lock (OrderNoLock)
+                                {
+                                    OrderNo = Order_Get_New_OrderNo();
+                                    // For Order Header
+                                    string[] spOrderParameter = { "@OrderNo", "@TourPlanDetailId", "@EmployeeId", "@StockistId", "@TotalAmount", "@Remark", "@OrderViaEmployee" };
+                                    object[] objOrderParameter = { OrderNo, lTourPlanDetailId, lEmployeeId, lStockistID, lTotalAmount, remark,
+                                                                     OrderViaEmployee
+                                                                 };
+                                    sqlParameters = new List<SqlParameter>();
+                                    sqlParameters = SqlHelper.Set_SQL_Parameters(spOrderParameter, objOrderParameter);
+
+                                    iOrderId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, CommandType.StoredProcedure, "Order_Save_Via_App", sqlParameters.ToArray()));
+                                }
                                 if (iOrderId > 0)
                                 {
                                     // For Order Details
@@ -710,6 +720,8 @@ namespace SynoLia
 
                                     }
                                 }
+                                else
+                                    throw new Exception("Something went wrong. Order has not been saved.");
 
                                 objValue1 = new Dictionary<string, object>();
                                 objValue1.Add("Status", "success");
@@ -760,10 +772,17 @@ namespace SynoLia
             }
             catch (Exception ex)
             {
-                objValue1 = new Dictionary<string, object>();
-                objValue1.Add("Status", "error");
-                objValue1.Add("StatusMsg", ex.Message.ToString());
-                objList.Add(objValue1);
+                // Once the order is placed, a failure of its mail is told in the success entry:
+                // a second, error entry would have the app place the order again.
+                if (objList.Count > 0)
+                    objValue1["StatusMsg"] += " Mail not sent: " + ex.Message.ToString();
+                else
+                {
+                    objValue1 = new Dictionary<string, object>();
+                    objValue1.Add("Status", "error");
+                    objValue1.Add("StatusMsg", ex.Message.ToString());
+                    objList.Add(objValue1);
+                }
                 outputVarible = json_serialiser.Serialize(objList);
             }
 
@@ -772,6 +791,8 @@ namespace SynoLia
         #endregion Order Placed
 
         #region Order_Get_New_OrderNo
+        protected static readonly object OrderNoLock = new object();
+
         protected String Order_Get_New_OrderNo()
         {
             string BillNo = string.Empty;

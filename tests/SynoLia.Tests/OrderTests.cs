@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -22,20 +24,20 @@ namespace SynoLia.Tests
             voucher = Data.Voucher(scheme, product);
         }
 
-        string Order(long? tourPlanDetailId)
+        string Order(long? tourPlanDetailId, params string[] moreQuantities)
         {
             return Data.Request(
                 new { EmployeeId = employee.ToString(), SessionId = session, DeviceID = "d1", StockistId = stockist.ToString(), TourPlanDetailId = tourPlanDetailId.ToString(), TotalAmount = "1300", Remark = "urgent", BusinessPartnerId = partner.ToString() },
-                new[] { new { ProductId = product.ToString(), Qty = "12" } },
+                new[] { "12" }.Concat(moreQuantities).Select(qty => new { ProductId = product.ToString(), Qty = qty }),
                 new[] { new { SchemeId = scheme.ToString(), ProductId = product.ToString(), SchemeOpted = "true", VoucherId = voucher.ToString() } });
         }
 
-        /// <summary>The order number of a single success answer (an error entry follows when the mail fails).</summary>
+        /// <summary>The order number of a single success answer.</summary>
         static string OrderNo(string answer)
         {
             var entries = JArray.Parse(answer);
             Assert.Equal("success", (string)Assert.Single(entries)["Status"]);
-            return ((string)entries[0]["StatusMsg"]).Replace("Order has been successfully placed. Order No:", "");
+            return ((string)entries[0]["StatusMsg"]).Replace("Order has been successfully placed. Order No:", "").Split(' ')[0];
         }
 
         string Lines(string orderNo)
@@ -101,6 +103,47 @@ namespace SynoLia.Tests
 
             Assert.Equal(year + "/0001", OrderNo(service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null))));
             Assert.Equal(year + "/0002", OrderNo(service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null))));
+        }
+
+        [Fact]
+        public void An_order_whose_mail_cannot_be_sent_is_answered_once_as_placed()
+        {
+            // an employee without an email address: the mail has no valid address
+            Data.Scalar("UPDATE EmployeeMaster SET OfficialEmailId = '' WHERE EmployeeId = @p0", employee);
+
+            string onVisit = service.Order_Placed_Via_APP(Order(Data.TourPlan(employee, partner)));
+            string forPartner = service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null));
+
+            foreach (string answer in new[] { onVisit, forPartner })
+            {
+                Assert.Contains(" Mail not sent: ", (string)JArray.Parse(answer)[0]["StatusMsg"]);
+                Assert.Equal(1L, Data.Scalar("SELECT COUNT(*) FROM Orders WHERE OrderNo = @p0", OrderNo(answer)));
+            }
+        }
+
+        [Fact]
+        public void An_order_with_a_wrong_line_saves_nothing()
+        {
+            var onVisit = Data.Answer(service.Order_Placed_Via_APP(Order(Data.TourPlan(employee, partner), "12", "twelve")));
+            var forPartner = Data.Answer(service.Employee_Direct_Order_Placed_Via_APP_4_BPartner(Order(null, "")));
+
+            Assert.Equal("error", (string)onVisit["Status"]);
+            Assert.Equal("error", (string)forPartner["Status"]);
+            Assert.Equal(0L, Data.Scalar("SELECT COUNT(*) FROM Orders WHERE EmployeeId = @p0", employee));
+        }
+
+        [Fact]
+        public void Orders_placed_at_the_same_time_get_numbers_of_their_own()
+        {
+            string[] requests = Enumerable.Range(0, 8).Select(i => Order(i % 2 == 0 ? Data.TourPlan(employee, partner) : (long?)null)).ToArray();
+            string[] answers = new string[requests.Length];
+            var threads = Enumerable.Range(0, requests.Length).Select(i => new Thread(() => answers[i] = i % 2 == 0
+                ? new Service1().Order_Placed_Via_APP(requests[i])
+                : new Service1().Employee_Direct_Order_Placed_Via_APP_4_BPartner(requests[i]))).ToList();
+            threads.ForEach(thread => thread.Start());
+            threads.ForEach(thread => thread.Join());
+
+            Assert.Equal(requests.Length, answers.Select(OrderNo).Distinct().Count());
         }
     }
 }
