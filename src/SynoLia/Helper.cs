@@ -74,14 +74,16 @@ namespace SynoLia
             MailMessage thisMessage = (MailMessage)mailMsg;
             try
             {
-                SmtpClient smtpClient = new SmtpClient(ConfigurationManager.AppSettings["SMTP_Host"], (int)Convert.ToInt16(ConfigurationManager.AppSettings["SMTP_Port"]));
-                NetworkCredential cerditial = new NetworkCredential();
-                cerditial.UserName = Convert.ToString(ConfigurationManager.AppSettings["SMTP_Username"]);
-                cerditial.Password = Convert.ToString(ConfigurationManager.AppSettings["SMTP_Password"]);
-                smtpClient.Credentials = cerditial;
-                smtpClient.EnableSsl = (ConfigurationManager.AppSettings["SMTP_SSL"] == "true" ? true : false);
-                smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
-                smtpClient.Send(thisMessage);
+                using (SmtpClient smtpClient = new SmtpClient(ConfigurationManager.AppSettings["SMTP_Host"], (int)Convert.ToInt16(ConfigurationManager.AppSettings["SMTP_Port"])))
+                {
+                    NetworkCredential cerditial = new NetworkCredential();
+                    cerditial.UserName = Convert.ToString(ConfigurationManager.AppSettings["SMTP_Username"]);
+                    cerditial.Password = Convert.ToString(ConfigurationManager.AppSettings["SMTP_Password"]);
+                    smtpClient.Credentials = cerditial;
+                    smtpClient.EnableSsl = (ConfigurationManager.AppSettings["SMTP_SSL"] == "true" ? true : false);
+                    smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    smtpClient.Send(thisMessage);
+                }
             }
             catch (SmtpException smtpException)
             {
