@@ -29,9 +29,11 @@ namespace SynoLia.Tests
             var answer = Data.Answer(service.VisitDetail_Save_4_APP(Data.Request(Visit(employee, session, tour, 1, "18.5204", "73.8567"))));
 
             Assert.Equal("Visit Details successfully saved", (string)answer["StatusMsg"]);
-            // each save gives its connection back to the pool, so the saves share one connection to the stand-in (port 14330)
+            // each save gives its connection back to the pool, so the saves open at most one more connection to the stand-in (port 14330)
+            Func<int> connections = () => File.ReadLines("/proc/net/tcp").Count(l => l.Contains(":" + 14330.ToString("X4") + " 01 "));
+            int open = connections();
             for (int i = 0; i < 20; i++) service.VisitDetail_Save_4_APP(Data.Request(Visit(employee, session, tour, 3, "18.5204", "73.8567")));
-            Assert.InRange(File.ReadLines("/proc/net/tcp").Count(l => l.Contains(":" + 14330.ToString("X4") + " 01 ")), 0, 2);
+            Assert.InRange(connections(), 0, open + 1);
             Assert.Equal(1L, Data.Scalar("SELECT COUNT(*) FROM VisitDetailLatitudeLongitudeFromApp WHERE TourPlanDetailId = @p0 " +
                                          "AND VisitStatus = 1 AND Latitude = '18.5204' AND TourStartDateTime IS NOT NULL AND OtherRemark = 'on time'", tour));
         }
