@@ -312,10 +312,7 @@ namespace SynoLia
                             if (partnerId > 0)
                             {
                                 bool OredrViaEmployee = true;
-                                // Every line is read before the order is saved, so that a wrong line saves nothing
-                                foreach (DataRow dr in dtProduct.Rows) { Convert.ToInt64(dr["ProductId"]); Convert.ToInt16(dr["Qty"]); }
-                                if (dtOffers != null)
-                                    foreach (DataRow dr in dtOffers.Rows) { Convert.ToInt64(dr["SchemeId"]); Convert.ToInt64(dr["ProductId"]); Convert.ToBoolean(dr["SchemeOpted"]); Convert.ToInt64(dr["VoucherId"]); }
+                                Order_Read_Lines(dtProduct, dtOffers);
                                 long OrderId;
                                 // One order at a time takes the next number and saves its header under it
                                 lock (OrderNoLock)

@@ -645,10 +645,7 @@ namespace SynoLia
                             {
                                 Boolean OrderViaEmployee = true;
 
-                                // Every line is read before the order is saved, so that a wrong line saves nothing
-                                foreach (DataRow Data in dtProduct.Rows) { Convert.ToInt64(Data["ProductId"]); Convert.ToInt16(Data["Qty"]); }
-                                if (dtScheme != null)
-                                    foreach (DataRow Data in dtScheme.Rows) { Convert.ToInt64(Data["SchemeId"]); Convert.ToInt64(Data["ProductId"]); Convert.ToBoolean(Data["SchemeOpted"]); Convert.ToInt64(Data["VoucherId"]); }
+                                Order_Read_Lines(dtProduct, dtScheme);
 
                                 Int64 iOrderId;
                                 // One order at a time takes the next number and saves its header under it
@@ -792,6 +789,16 @@ namespace SynoLia
 
         #region Order_Get_New_OrderNo
         protected static readonly object OrderNoLock = new object();
+
+        /// <summary>
+        /// Reads every product and scheme line as the save will, before the order is saved, so that a wrong line saves nothing.
+        /// </summary>
+        protected void Order_Read_Lines(DataTable dtProduct, DataTable dtScheme)
+        {
+            foreach (DataRow Data in dtProduct.Rows) { Convert.ToInt64(Data["ProductId"]); Convert.ToInt16(Data["Qty"]); }
+            if (dtScheme != null)
+                foreach (DataRow Data in dtScheme.Rows) { Convert.ToInt64(Data["SchemeId"]); Convert.ToInt64(Data["ProductId"]); Convert.ToBoolean(Data["SchemeOpted"]); Convert.ToInt64(Data["VoucherId"]); }
+        }
 
         protected String Order_Get_New_OrderNo()
         {
